@@ -1,0 +1,124 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using WACommon.Web;
+using QuasaLia.WACommon.Log;
+using QuasaLia.WACommon.Security;
+using QuasaLia.WADAL.Users;
+using User = QuasaLia.WAModel.Users.User;
+using QuasaLia.WADAL.Projects;
+using QuasaLia.WADAL.Common;
+
+public partial class Account_LoginFromShare : BasePage
+{
+    private readonly QuasaLia.WADAL.Users.User _dalUser = new QuasaLia.WADAL.Users.User();
+    private readonly MD5Encryptor _encryptor = new MD5Encryptor();
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        if (!Page.IsPostBack)
+        {
+            this.Title = "注册|登陆 - 星桥";
+
+            if (Request.UrlReferrer != null)
+            {
+                hidUrl.Value = "../Project/BeforeProposal.aspx";
+            }
+        }
+    }
+
+    protected void btnRegist_Click(object sender, EventArgs e)
+    {
+        if (string.IsNullOrEmpty(txtDisName.Text))
+        {
+            lblRegMsg.Text = "用户名不能为空";
+            lblRegMsg.Visible = true;
+            return;
+        }
+        string tempDisName = txtDisName.Text.Trim();
+        if (_dalUser.NickNameExist(tempDisName))
+        {
+            lblRegMsg.Text = "用户名已存在，请选择其他的用户名";
+            lblRegMsg.Visible = true;
+            return;
+        }
+        if (string.IsNullOrEmpty(txtEmail.Text))
+        {
+            lblRegMsg.Text = "邮箱不能为空";
+            lblRegMsg.Visible = true;
+            return;
+        }
+        string tempEmail = txtEmail.Text.Trim();
+
+        if (_dalUser.EmailExist(tempEmail))
+        {
+            lblRegMsg.Text = "该邮箱已被注册，请填写其他邮箱信息";
+            lblRegMsg.Visible = true;
+            return;
+        }
+        if (string.IsNullOrEmpty(txtPwd.Text) || string.IsNullOrEmpty(txtConfirmPwd.Text))
+        {
+            lblRegMsg.Text = "密码和确认密码不能为空";
+            lblRegMsg.Visible = true;
+            return;
+        }
+        string tempPwd = txtPwd.Text.Trim();
+        string tempConfirmPwd = txtConfirmPwd.Text.Trim();
+
+        if (tempPwd != tempConfirmPwd)
+        {
+            lblRegMsg.Text = "两次密码输入不一致";
+            lblRegMsg.Visible = true;
+            return;
+        }
+
+        if (string.IsNullOrEmpty(txtValidCode.Text))
+        {
+            return;
+        }
+
+        string tempValidCode = txtValidCode.Text.Trim();
+        if (HttpContext.Current.Session["validcode"] == null || HttpContext.Current.Session["validcode"].ToString().ToLower() != tempValidCode.ToLower())
+        {
+            lblRegMsg.Text = "验证码错误";
+            lblRegMsg.Visible = true;
+            return;
+        }
+
+        User user = new User();
+        user.NickName = tempDisName;
+        user.Email = tempEmail;
+        user.ContactEmail = tempEmail;
+        user.Password = _encryptor.MD5HashFromString(tempPwd);
+        user.RegisterTime = DateTime.Now;
+        user.HomepageAddress = DateTime.Now.ToString("yyyyMMddhhmmss");
+
+        user.CommentStataus = true;
+        user.MessageStatus = true;
+        int userID;
+        try
+        {
+            userID = _dalUser.Add(user);
+            user.UserID = userID;
+            //设置session
+            HttpContext.Current.Session["User_Session_key"] = new SysUser()
+            {
+                UserId = user.UserID,
+                UserName = user.NickName,
+                DisplayName = user.NickName,
+                IsAuthenticated = true,
+                HomepageAddress = user.HomepageAddress
+            };
+
+            Response.Redirect("../Project/BeforeProposal.aspx", false);
+        }
+        catch
+        {
+            lblRegMsg.Text = "服务器错误，注册失败。";
+            lblRegMsg.Visible = true;
+        }
+    }
+
+}
