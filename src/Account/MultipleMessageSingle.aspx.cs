@@ -7,8 +7,6 @@ using System.Web.UI.WebControls;
 using WACommon.Web;
 
 using QuasaLia.WACommon;
-using QuasaLia.WACommon.Contants;
-using QuasaLia.WACommon.Tools;
 
 using QuasaLia.WAModel.Users;
 
@@ -16,12 +14,6 @@ using Bingo.Infrastructure.Emails;
 
 public partial class Account_Message : BasePage
 {
-    protected Label lblApplicationType;
-    protected Label lblMsg;
-    protected RequiredFieldValidator rqvReply;
-    protected TextBox txtReply;
-    protected Button btnSubmit;
-
     private readonly QuasaLia.WADAL.Users.User _dalUser = new QuasaLia.WADAL.Users.User();
 
     private readonly QuasaLia.WADAL.Users.Message _dalMessage = new QuasaLia.WADAL.Users.Message();

@@ -18,14 +18,6 @@ public partial class MessageList : BasePage
     private readonly QuasaLia.WADAL.Users.Message _dalMessage = new QuasaLia.WADAL.Users.Message();
     public readonly Administrators _adminDal = new Administrators();
     #endregion
-    #region 安全类型转化属性
-    /// <summary>
-    /// Both casts assume the runtime profile and application objects are the generated
-    /// DefaultProfile and global_asax types; any other type throws InvalidCastException on access.
-    /// </summary>
-    protected new System.Web.Profile.DefaultProfile Profile { get { return (System.Web.Profile.DefaultProfile)Context.Profile; } }
-    protected new ASP.global_asax ApplicationInstance { get { return (ASP.global_asax)Context.ApplicationInstance; } }
-    #endregion
 
     /// <summary>
     /// 获取当前用户信息

@@ -5,7 +5,6 @@ using WACommon.Web;
 using QuasaLia.WACommon.Security;
 using QuasaLia.WADAL.Users;
 using QuasaLia.WADAL.Projects;
-using QuasaLia.WACommon.Linq;
 using Bingo.Infrastructure.Emails;
 using System.Net.Mail;
 using System.Collections.Generic;
@@ -13,18 +12,6 @@ using Bingo.Infrastructure.Logs;
 
 public partial class Account_ResetPassword : System.Web.UI.Page
 {
-    protected Literal litMessage;
-    protected Panel panMessage;
-    protected Panel panRedirect;
-    protected RequiredFieldValidator RequiredFieldValidator1;
-    protected RegularExpressionValidator RegularExpressionValidator1;
-    protected TextBox txtPassword;
-    protected RequiredFieldValidator RequiredFieldValidator2;
-    protected CompareValidator CompareValidator1;
-    protected TextBox txtPwdConfrim;
-    protected Button btnSubmit;
-    protected Panel panResetForm;
-
     protected void Page_Load(object sender, EventArgs e)
     {
         if (!IsPostBack)

@@ -3,8 +3,6 @@ using WACommon.Web;
 
 public partial class Account_SinaReturnUrl : System.Web.UI.Page
 {
-    protected System.Web.UI.HtmlControls.HtmlForm form1;
-
     protected void Page_Load(object sender, EventArgs e)
     {
         oAuthSina oauth = new oAuthSina();

@@ -10,15 +10,6 @@ using WACommon.Web;
 
 public partial class Account_Login : System.Web.UI.Page
 {
-    protected TextBox txtDisName;
-    protected TextBox txtEmail;
-    protected TextBox txtPwd;
-    protected TextBox txtConfirmPwd;
-    protected TextBox txtValidCode;
-    protected Label lblRegMsg;
-    protected Button btnRegist;
-    protected HiddenField hidUrl;
-
     private readonly QuasaLia.WADAL.Users.User _dalUser = new QuasaLia.WADAL.Users.User();
     private readonly MD5Encryptor _encryptor = new MD5Encryptor();
 

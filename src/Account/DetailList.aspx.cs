@@ -11,10 +11,6 @@ using QuasaLia.WAModel.Users;
 /// </summary>
 public partial class Account_DetailList : BasePage
 {
-    #region 安全类型转化属性
-    protected new System.Web.Profile.DefaultProfile Profile { get { return (System.Web.Profile.DefaultProfile)Context.Profile; } }
-    protected new ASP.global_asax ApplicationInstance { get { return (ASP.global_asax)Context.ApplicationInstance; } }
-    #endregion
     /// <summary>
     /// 当前Tab名称
     /// </summary>
