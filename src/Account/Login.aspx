@@ -15,6 +15,7 @@
         <p><asp:Label ID="lblRegMsg" runat="server" Visible="false" ForeColor="Red" /></p>
         <asp:HiddenField ID="hidUrl" runat="server" />
         <asp:Button ID="btnRegist" runat="server" Text="注册" OnClick="btnRegist_Click" />
+        <p><a href="SinaLogin.aspx">用新浪微博登录</a></p>
     </form>
 </body>
 </html>

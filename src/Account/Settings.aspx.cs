@@ -737,6 +737,7 @@ public partial class Account_Settings : WACommon.Web.BasePage
             sub.Email = CurrentUserInfo.Email;
             sub.Status = SubscribeStatus.Normal.ToString();
             subscribeADDal.Add(sub);
+            CurrentUserInfo.ADReceiver = true;
             userDal.Update(CurrentUserInfo);
         }
 
