@@ -22,8 +22,15 @@ namespace Bingo.Infrastructure.Emails
         /// </summary>
         public BingoEmail CreateBingoEmail(string account)
         {
-            var smtp = (SmtpSection)System.Configuration.ConfigurationManager.GetSection("system.net/mailSettings/smtp");
-            return new BingoEmail(new MailAddress(account + "@" + new MailAddress(smtp.From).Host));
+            return new BingoEmail(new MailAddress(account + "@" + new MailAddress(Settings.From).Host));
+        }
+
+        /// <summary>
+        /// web.config的system.net/mailSettings/smtp
+        /// </summary>
+        internal static SmtpSection Settings
+        {
+            get { return (SmtpSection)System.Configuration.ConfigurationManager.GetSection("system.net/mailSettings/smtp"); }
         }
     }
 
@@ -64,7 +71,18 @@ namespace Bingo.Infrastructure.Emails
                 message.Body = body;
                 message.IsBodyHtml = true;
                 message.SubjectEncoding = message.BodyEncoding = System.Text.Encoding.UTF8;
-                new SmtpClient().Send(message);
+                SmtpSection settings = MailServer.Settings;
+                var client = new SmtpClient { DeliveryMethod = settings.DeliveryMethod };
+                if (settings.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
+                {
+                    client.PickupDirectoryLocation = settings.SpecifiedPickupDirectory.PickupDirectoryLocation;
+                }
+                else
+                {
+                    client.Host = settings.Network.Host;
+                    client.Port = settings.Network.Port;
+                }
+                client.Send(message);
             }
         }
     }

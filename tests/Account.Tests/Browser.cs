@@ -12,6 +12,9 @@ namespace Account.Tests;
 public record Page(string Url, HttpStatusCode Status, string Html, string Location)
 {
     public bool Has(string text) => Html.Contains(text);
+
+    /// <summary>Path and query that a redirect points to.</summary>
+    public string Target => Location == null ? null : new Uri(new Uri(Url), Location).PathAndQuery;
 }
 
 /// <summary>A browser with cookies that posts Web Forms pages back as a person would.</summary>
@@ -139,6 +142,14 @@ public static class Db
     public static int Int(string sql, params object[] args) => Convert.ToInt32(Scalar(sql, args));
 
     public static string Text(string sql, params object[] args) => Convert.ToString(Scalar(sql, args));
+
+    /// <summary>A user that another part of the site made; returns its id.</summary>
+    public static int User(string name) =>
+        Insert("INSERT INTO Users (NickName, Email, Password, RegisterTime) VALUES (@p0, @p1, 'x', NOW())", name, name + "@mail.example");
+
+    /// <summary>The mail written to the pickup folder for this address.</summary>
+    public static string Mail(string address) =>
+        Directory.GetFiles("/tmp/wa-mail").Select(File.ReadAllText).LastOrDefault(m => m.Contains(address));
 
     /// <summary>Runs an INSERT and returns the new id.</summary>
     public static int Insert(string sql, params object[] args) => Int(sql + "; SELECT LAST_INSERT_ID()", args);

@@ -13,7 +13,7 @@ public class LoginTests
             referrer: Browser.Site + "/Account/Settings.aspx?tab=account");
 
         Assert.Equal(HttpStatusCode.Found, page.Status);
-        Assert.EndsWith("/Account/Settings.aspx?tab=account", page.Location);
+        Assert.Equal("/Account/Settings.aspx?tab=account", page.Target);
         Assert.Equal("32250170a0dca92d53ec9624f336ca24", Db.Text("SELECT Password FROM Users WHERE NickName=@p0", name));
         Assert.Equal(name + "@mail.example", Db.Text("SELECT ContactEmail FROM Users WHERE NickName=@p0", name));
         Assert.Equal(1, Db.Int("SELECT CommentStataus AND MessageStatus FROM Users WHERE NickName=@p0", name));
@@ -25,7 +25,7 @@ public class LoginTests
     {
         var name = Db.Unique("ref");
         var page = await new Browser().Register("/Account/Login.aspx", name, name + "@mail.example", referrer: "http://other.example/x.aspx");
-        Assert.Equal("/Home/Index.aspx", new Uri(new Uri(Browser.Site), page.Location).AbsolutePath);
+        Assert.Equal("/Home/Index.aspx", page.Target);
     }
 
     [Fact]
