@@ -6,7 +6,7 @@
 </head>
 <body>
     <h2>充值</h2>
-    <form method="post" action="TopupToward.aspx">
+    <form method="post" action="TopupToward.aspx" id="topup">
         <p>充值金额：<input type="text" name="hidMoney" /> 元 <input type="submit" value="去充值" /></p>
     </form>
     <form id="form1" runat="server">

@@ -33,7 +33,10 @@ public class Browser
     public Task<byte[]> Bytes(string url) => _client.GetByteArrayAsync(Absolute(url));
 
     /// <summary>Posts the page's form back with its current values, the given fields and the named button.</summary>
-    public Task<Page> Post(Page page, string button, params (string Name, string Value)[] fields)
+    public Task<Page> Post(Page page, string button, params (string Name, string Value)[] fields) => Submit(page, "form1", button, fields);
+
+    /// <summary>Posts the form with the given id.</summary>
+    public Task<Page> Submit(Page page, string form, string button, params (string Name, string Value)[] fields)
     {
         var values = FormValues(page.Html);
         foreach (var (name, value) in fields) values[name] = value;
@@ -43,7 +46,7 @@ public class Browser
             values["__EVENTARGUMENT"] = "";
         }
         else values[button] = "x";
-        var action = WebUtility.HtmlDecode(Regex.Match(page.Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
+        var action = Action(page, form);
         var content = new MultipartFormDataContent();
         foreach (var pair in values.Where(p => p.Value != null)) content.Add(new StringContent(pair.Value), pair.Key);
         return Send(new HttpRequestMessage(HttpMethod.Post, new Uri(new Uri(page.Url), action)) { Content = content });
@@ -53,7 +56,7 @@ public class Browser
     {
         foreach (var pair in FormValues(page.Html)) content.Add(new StringContent(pair.Value ?? ""), pair.Key);
         content.Add(new StringContent("x"), button);
-        var action = WebUtility.HtmlDecode(Regex.Match(page.Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
+        var action = Action(page, "form1");
         return Send(new HttpRequestMessage(HttpMethod.Post, new Uri(new Uri(page.Url), action)) { Content = content });
     }
 
@@ -63,6 +66,9 @@ public class Browser
         return new Page(request.RequestUri.ToString(), response.StatusCode, await response.Content.ReadAsStringAsync(),
             response.Headers.Location?.ToString());
     }
+
+    private static string Action(Page page, string form) =>
+        WebUtility.HtmlDecode(Regex.Match(page.Html, "<form[^>]*action=\"([^\"]*)\"[^>]*id=\"" + form + "\"").Groups[1].Value);
 
     private static string Absolute(string url) => url.StartsWith("http") ? url : Site + url;
 
