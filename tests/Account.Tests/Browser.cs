@@ -36,7 +36,13 @@ public class Browser
     public Task<Page> Post(Page page, string button, params (string Name, string Value)[] fields) => Submit(page, "form1", button, fields);
 
     /// <summary>Posts the form with the given id.</summary>
-    public Task<Page> Submit(Page page, string form, string button, params (string Name, string Value)[] fields)
+    public Task<Page> Submit(Page page, string form, string button, params (string Name, string Value)[] fields) =>
+        Send(page, form, button, new MultipartFormDataContent(), fields);
+
+    /// <summary>Posts the page's form back with files already in the content.</summary>
+    public Task<Page> Post(Page page, string button, MultipartFormDataContent content) => Send(page, "form1", button, content);
+
+    private Task<Page> Send(Page page, string form, string button, MultipartFormDataContent content, params (string Name, string Value)[] fields)
     {
         var values = FormValues(page.Html);
         foreach (var (name, value) in fields) values[name] = value;
@@ -46,18 +52,8 @@ public class Browser
             values["__EVENTARGUMENT"] = "";
         }
         else values[button] = "x";
-        var action = Action(page, form);
-        var content = new MultipartFormDataContent();
         foreach (var pair in values.Where(p => p.Value != null)) content.Add(new StringContent(pair.Value), pair.Key);
-        return Send(new HttpRequestMessage(HttpMethod.Post, new Uri(new Uri(page.Url), action)) { Content = content });
-    }
-
-    public Task<Page> Post(Page page, string button, MultipartFormDataContent content)
-    {
-        foreach (var pair in FormValues(page.Html)) content.Add(new StringContent(pair.Value ?? ""), pair.Key);
-        content.Add(new StringContent("x"), button);
-        var action = Action(page, "form1");
-        return Send(new HttpRequestMessage(HttpMethod.Post, new Uri(new Uri(page.Url), action)) { Content = content });
+        return Send(new HttpRequestMessage(HttpMethod.Post, new Uri(new Uri(page.Url), Action(page, form))) { Content = content });
     }
 
     private async Task<Page> Send(HttpRequestMessage request)
