@@ -91,9 +91,9 @@ namespace QuasaLia.WAModel.Users
         public bool? IsExpired { get; set; }
     }
 
-    public enum UserTransactionCategory { Charge, Project, ProjectManagement, RequestRefund }
+    public enum UserTransactionCategory { Charge, Project, ProjectManagement }
 
-    public enum UserTransactionType { Refund, Withdraw, ProjectPay, ProjectManagementRefund, ProjectManagementWithdraw }
+    public enum UserTransactionType { Refund, ProjectPay, ProjectManagementRefund, ProjectManagementWithdraw }
 
     public enum UserTransactionStatus { Checking, Success }
 

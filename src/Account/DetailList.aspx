@@ -6,7 +6,7 @@
 </head>
 <body>
     <form id="form1" runat="server">
-        <h2>退款明细</h2>
+        <h2>账户明细</h2>
         <asp:GridView ID="gvUserTransactionList" runat="server" AutoGenerateColumns="false" EmptyDataText="暂无记录">
             <Columns>
                 <asp:BoundField DataField="CreateTime" HeaderText="时间" />

@@ -58,9 +58,7 @@ public partial class Account_DetailList : BasePage
     private void BindUserPersonalTransactionDetail()
     {
         //个人账户改动记录
-        gvUserTransactionList.DataSource = dalUserTrans.GetList(string.Format("UserID={0} AND TransactionCategory='{1}'", CurrentUser.UserId, UserTransactionCategory.RequestRefund.ToString())).Tables[0];
-        // The filter keeps only this user's rows whose category equals the enum name of
-        // RequestRefund, so the grid never shows other transaction kinds.
+        gvUserTransactionList.DataSource = dalUserTrans.GetList(string.Format("UserID={0} AND TransactionCategory='{1}'", CurrentUser.UserId, UserTransactionCategory.Charge.ToString())).Tables[0];
         gvUserTransactionList.DataBind();
     }
 }

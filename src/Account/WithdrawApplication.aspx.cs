@@ -117,7 +117,7 @@ public partial class Account_WithdrawApplication : BasePage
             ut.Amount = withdrawAmount;
             ut.TransactionCategory = UserTransactionCategory.ProjectManagement.ToString();
             ut.TransactionID = Guid.NewGuid().ToString();
-            ut.TransactionType = UserTransactionType.Withdraw.ToString();
+            ut.TransactionType = UserTransactionType.ProjectManagementWithdraw.ToString();
             ut.UserID = CurrentUser.UserId;
             ut.ProjectID = Int32.Parse(ddlProject.SelectedItem.Value);
             ut.ProjectName = ddlProject.SelectedItem.Text;

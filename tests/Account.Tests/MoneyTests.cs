@@ -21,25 +21,30 @@ public class MoneyTests
         var id = await browser.SignUp();
         Db.Scalar("UPDATE Users SET RealName='李四', AlipayAccountNumber='li@pay.example', IDNumber='1' WHERE UserID=@p0", id);
         var project = Db.Insert("INSERT INTO Project (UserID, ProjectName, Status) VALUES (@p0, '成功的项目', 'Succeeded')", id);
-        Db.Scalar("INSERT INTO ProjectBack (ProjectID, UserID, Amount, Status) VALUES (@p0, 1, 100, 'Succeeded'), (@p0, 1, 70, 'Cancelled')", project);
-        Db.Scalar("INSERT INTO UserTransaction (TransactionID, UserID, ProjectID, Amount, TransactionCategory, TransactionType, TransactionStatus) "
-            + "VALUES (UUID(), @p0, @p1, 30, 'ProjectManagement', 'ProjectManagementWithdraw', 'Success')", id, project);
+        Db.Scalar("INSERT INTO ProjectBack (ProjectID, UserID, Amount, Status) VALUES (@p0, 1, 100, 'Succeeded'), (@p0, 1, 50, 'Succeeded'), (@p0, 1, 70, 'Cancelled')", project);
         return (browser, id, project);
     }
 
     [Fact]
-    public async Task A_withdraw_within_the_available_sum_is_stored_and_shown()
+    public async Task Withdrawals_are_stored_shown_and_count_against_the_available_sum()
     {
         var (browser, id, project) = await Owner();
-        var page = await browser.Get("/Account/WithdrawApplication.aspx");
-        Assert.Contains("li@pay.example", page.Html);
-        page = await browser.Post(page, "btnSubmitApplication", ("ddlProject", project.ToString()), ("txtWithDrawAmount", "70"));
+        var form = await browser.Get("/Account/WithdrawApplication.aspx");
+        Assert.Contains("li@pay.example", form.Html);
+        Task<Page> Withdraw(string amount) => browser.Post(form, "btnSubmitApplication", ("ddlProject", project.ToString()), ("txtWithDrawAmount", amount));
+        var page = await Withdraw("120");
 
         Assert.StartsWith("/Account/WithDrawApplication.aspx?ACTION=RESULT&TransactionID=", page.Target);
-        Assert.Equal("70.00|Withdraw|Checking|成功的项目", Db.Text("SELECT CONCAT(Amount, '|', TransactionType, '|', TransactionStatus, '|', ProjectName) FROM UserTransaction WHERE UserID=@p0 AND TransactionType='Withdraw'", id));
+        Assert.Equal("120.00|ProjectManagementWithdraw|Checking|成功的项目", Db.Text("SELECT CONCAT(Amount, '|', TransactionType, '|', TransactionStatus, '|', ProjectName) FROM UserTransaction WHERE UserID=@p0", id));
         page = await browser.Get(page.Target);
-        Assert.Matches("lblAmount\">70.00<", page.Html);
+        Assert.Matches("lblAmount\">120.00<", page.Html);
         Assert.Matches("lblAliPayAccount2\">li@pay.example<", page.Html);
+
+        Assert.Matches("lblAmount\">30.00<", (await browser.Get((await Withdraw("30")).Target)).Html);
+        Assert.Contains("alert('可提取余额不足！')", (await Withdraw("1")).Html);
+        var list = await browser.Get("/Account/UserProjectTransactionDetail.aspx");
+        Assert.True(list.Has(">120.00<") && list.Has(">30.00<"));
+        Assert.Equal(2, Db.Int("SELECT COUNT(*) FROM UserTransaction WHERE UserID=@p0", id));
     }
 
     [Fact]
@@ -52,32 +57,28 @@ public class MoneyTests
         var (owner, id, project) = await Owner();
         var form = await owner.Get("/Account/WithdrawApplication.aspx");
         Assert.Contains("alert('提款金额无效！')", (await owner.Post(form, "btnSubmitApplication", ("txtWithDrawAmount", "0"))).Html);
-        Assert.Contains("alert('可提取余额不足！')", (await owner.Post(form, "btnSubmitApplication", ("txtWithDrawAmount", "70.01"))).Html);
-        Assert.Equal(0, Db.Int("SELECT COUNT(*) FROM UserTransaction WHERE UserID=@p0 AND TransactionType='Withdraw'", id));
+        Assert.Contains("alert('可提取余额不足！')", (await owner.Post(form, "btnSubmitApplication", ("txtWithDrawAmount", "150.01"))).Html);
+        Assert.Equal(0, Db.Int("SELECT COUNT(*) FROM UserTransaction WHERE UserID=@p0", id));
     }
 
     [Fact]
-    public async Task Transaction_lists_show_only_their_own_category()
+    public async Task A_refund_request_is_stored_shown_and_listed_apart_from_project_transactions()
     {
         var browser = new Browser();
         var id = await browser.SignUp();
-        Db.Scalar("INSERT INTO UserTransaction (TransactionID, UserID, Amount, TransactionCategory, TransactionType, TransactionStatus, Remark) VALUES "
-            + "(UUID(), @p0, 1, 'ProjectManagement', 'Withdraw', 'Checking', '项目提款'), (UUID(), @p0, 2, 'RequestRefund', 'Refund', 'Checking', '申请退款')", id);
-        var projects = await browser.Get("/Account/UserProjectTransactionDetail.aspx");
-        var refunds = await browser.Get("/Account/DetailList.aspx");
-        Assert.True(projects.Has("项目提款") && !projects.Has("申请退款"));
-        Assert.True(refunds.Has("申请退款") && !refunds.Has("项目提款"));
-    }
-
-    [Fact]
-    public async Task A_refund_request_is_stored_and_the_result_shown()
-    {
-        var browser = new Browser();
-        var id = await browser.SignUp();
-        var page = await browser.Post(await browser.Get("/Account/Refund.aspx"), "btnReturnMoeny", ("txtMoney", "12.5"), ("txtAlipay", "me@pay.example"));
+        Db.Scalar("INSERT INTO UserTransaction (TransactionID, UserID, Amount, TransactionCategory, TransactionType, TransactionStatus, Remark) "
+            + "VALUES (UUID(), @p0, 1, 'ProjectManagement', 'ProjectManagementWithdraw', 'Checking', '项目提款')", id);
+        var page = await browser.Post(await browser.Get("/Account/Refund.aspx"), "btnReturnMoeny", ("txtMoney", "35.5"), ("txtAlipay", "ls@alipay.example"));
         Assert.Contains("等待审核", page.Html);
-        Assert.Matches("lblMoeny\">12.5<", page.Html);
-        Assert.Equal("12.50|Charge|Refund|Checking|支付宝账号：me@pay.example", Db.Text("SELECT CONCAT(Amount, '|', TransactionCategory, '|', TransactionType, '|', TransactionStatus, '|', Remark) FROM UserTransaction WHERE UserID=@p0", id));
+        Assert.Matches("lblMoeny\">35.5<", page.Html);
+        Assert.Equal("35.50|Charge|Refund|Checking|支付宝账号：ls@alipay.example", Db.Text("SELECT CONCAT(Amount, '|', TransactionCategory, '|', TransactionType, '|', TransactionStatus, '|', Remark) FROM UserTransaction WHERE UserID=@p0 AND TransactionType='Refund'", id));
+
+        var projects = await browser.Get("/Account/UserProjectTransactionDetail.aspx");
+        var details = await browser.Get("/Account/DetailList.aspx");
+        Assert.True(projects.Has("项目提款") && !projects.Has("支付宝账号"));
+        Assert.Matches("<td>35.50</td><td>Checking</td><td>支付宝账号：ls@alipay.example</td>", details.Html);
+        Assert.Contains("<td>Refund</td>", details.Html);
+        Assert.DoesNotContain("项目提款", details.Html);
     }
 
     [Fact]
