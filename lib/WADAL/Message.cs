@@ -24,7 +24,7 @@ namespace QuasaLia.WADAL.Users
         private DataTable GetSummary(int userId, string key, string where)
         {
             return QueryTable("SELECT m." + key + ", MAX(p.ProjectName) AS ProjectName, MAX(m.Title) AS Title, COUNT(*) AS MessageCount, "
-                + "SUM(m.Status='未读' AND m.`To`=@userId) AS UnreadCount, MAX(m.CreatedTime) AS LastTime" + Mine + where
+                + "SUM(m.Status<>'已读' AND m.`To`=@userId) AS UnreadCount, MAX(m.CreatedTime) AS LastTime" + Mine + where
                 + " GROUP BY m." + key + " ORDER BY LastTime DESC", new { userId });
         }
 

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" CodeFile="Settings.aspx.cs" Inherits="Account_Settings" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeFile="Settings.aspx.cs" Inherits="Account_Settings" ValidateRequest="false" %>
 <!DOCTYPE html>
 <html>
 <head runat="server">

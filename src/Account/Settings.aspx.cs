@@ -172,7 +172,7 @@ public partial class Account_Settings : WACommon.Web.BasePage
         get
         {
             string loginName = CurrentUserInfo.Email;
-            string firstEmailPart = loginName.Substring(0, loginName.IndexOf('@') - 1);
+            string firstEmailPart = loginName.Substring(0, loginName.IndexOf('@'));
             string secondEmailpart = loginName.Substring(loginName.IndexOf('@'));
             if (firstEmailPart.Length <= 4 && firstEmailPart.Length > 1)
             {

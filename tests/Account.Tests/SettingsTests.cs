@@ -21,6 +21,8 @@ public class SettingsTests
             ("txtNickName", nick), ("txtDescrption", "第一行\r\n第二行"), ("txtAddress", "北京"), ("txtDomain", domain));
 
         Assert.Contains(nick, page.Html);
+        var photo = Regex.Match(page.Html, "src=\"([^\"]*User_Default_220_220.jpg)\"").Groups[1].Value;
+        Assert.Equal(new byte[] { 0xFF, 0xD8 }, (await browser.Bytes(new Uri(new Uri(page.Url), photo).ToString()))[..2]);
         Assert.Equal("第一行<br/>第二行", Db.Text("SELECT PersonalIntroduce FROM Users WHERE UserID=@p0", id));
         Assert.Equal(domain + "|1|北京", Db.Text("SELECT CONCAT(HomepageAddress, '|', HomepageAddressEdited, '|', Address) FROM Users WHERE UserID=@p0", id));
         Assert.Equal(nick, Db.Text("SELECT NickName FROM ProjectComments WHERE CommentID=@p0", comment));
@@ -89,17 +91,24 @@ public class SettingsTests
         var name = Db.Unique("acc");
         var id = await browser.SignUp(name);
         var form = await browser.Get(Page + "account");
-        Task<Page> Save(string current, string fresh, string confirm) => browser.Post(form, "btnAccount",
-            ("txtCtEmail", "contact@mail.example"), ("txtCurPwd", current), ("txtNewPwd", fresh), ("txtConfirm", confirm));
+        const string embed = "<iframe src=\"http://widget.weibo.example/show?uid=1\"></iframe>";
+        Task<Page> Save(string current, string fresh, string confirm) => browser.Post(form, "btnAccount", ("txtCtEmail", "contact@mail.example"),
+            ("txtWeiboShow", embed), ("txtCurPwd", current), ("txtNewPwd", fresh), ("txtConfirm", confirm));
 
         Assert.Contains("请修改联系邮箱或密码", (await browser.Post(form, "btnAccount", ("txtCtEmail", ""))).Html);
         Assert.Contains("两次输入的新密码不一致", (await Save("secret1", "a", "b")).Html);
         Assert.Contains("旧密码输入错误", (await Save("wrong", "new1", "new1")).Html);
-        await Save("secret1", "new1", "new1");
+        Assert.Equal(HttpStatusCode.OK, (await Save("secret1", "new1", "new1")).Status);
 
         Assert.Equal(Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData("new1"u8)), Db.Text("SELECT Password FROM Users WHERE UserID=@p0", id));
         Assert.Equal("contact@mail.example", Db.Text("SELECT ContactEmail FROM Users WHERE UserID=@p0", id));
         Assert.NotNull(Db.Mail(name + "@mail.example"));
+        Assert.Equal(WebUtility.HtmlEncode(embed), Db.Text("SELECT SinaWeiboShow FROM Users WHERE UserID=@p0", id));
+
+        Db.Scalar("UPDATE Users SET Email='q@mail.example' WHERE UserID=@p0", id);
+        var page = await browser.Get(Page + "account");
+        Assert.Contains(WebUtility.HtmlEncode(embed), page.Html);
+        Assert.Contains("登录名：*@mail.example", page.Html);
     }
 
     [Fact]
@@ -127,7 +136,8 @@ public class SettingsTests
         var id = await browser.SignUp();
         Db.Scalar("INSERT INTO ProjectCreationCode VALUES (@p0, @p1, NOW() + INTERVAL 1 DAY, 0)", Db.Unique("c"), id);
         var project = Db.Insert("INSERT INTO Project (UserID, ProjectName, Status) VALUES (@p0, '要取消的项目', 'Running')", id);
-        var backer = Db.User(Db.Unique("b"));
+        var backerBrowser = new Browser();
+        var backer = await backerBrowser.SignUp();
         var back = Db.Insert("INSERT INTO ProjectBack (ProjectID, UserID, Amount, Status) VALUES (@p0, @p1, 50, 'Running')", project, backer);
         var page = await browser.Get(Page + "projectlist");
         Assert.Matches("id=\"hylCreate\"[^>]*href=", page.Html);
@@ -141,6 +151,9 @@ public class SettingsTests
         Assert.Contains("抱歉", message);
         Assert.Contains("http://127.0.0.1:8080/project/projectdetail.aspx?ProjectID=" + project, message);
         Assert.DoesNotMatch("id=\"[^\"]*hylEditProject\"[^>]*href", page.Html);
+        Assert.Contains("未读1条", (await backerBrowser.Get("/Account/MessageList.aspx")).Html);
+        await backerBrowser.Get("/Account/MultipleMessageSingle.aspx?prj=" + project);
+        Assert.Contains("未读0条", (await backerBrowser.Get("/Account/MessageList.aspx")).Html);
     }
 
     [Fact]
