@@ -93,7 +93,7 @@ public partial class Account_Login : System.Web.UI.Page
         user.ContactEmail = email;
         user.Password = _encryptor.MD5HashFromString(pwd);
         user.RegisterTime = DateTime.Now;
-        user.HomepageAddress = DateTime.Now.ToString("yyyyMMddhhmmss");
+        user.HomepageAddress = DateTime.Now.ToString("yyyyMMddHHmmss");
         user.CommentStataus = true;
         user.MessageStatus = true;
 

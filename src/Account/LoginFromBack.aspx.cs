@@ -140,7 +140,7 @@ public partial class Account_LoginFromBack : System.Web.UI.Page
         user.ContactEmail = tempEmail;
         user.Password = _encryptor.MD5HashFromString(tempPwd);
         user.RegisterTime = DateTime.Now;
-        user.HomepageAddress = DateTime.Now.ToString("yyyyMMddhhmmss");
+        user.HomepageAddress = DateTime.Now.ToString("yyyyMMddHHmmss");
 
         user.CommentStataus = true;
         user.MessageStatus = true;

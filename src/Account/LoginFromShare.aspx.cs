@@ -93,7 +93,7 @@ public partial class Account_LoginFromShare : BasePage
         user.ContactEmail = tempEmail;
         user.Password = _encryptor.MD5HashFromString(tempPwd);
         user.RegisterTime = DateTime.Now;
-        user.HomepageAddress = DateTime.Now.ToString("yyyyMMddhhmmss");
+        user.HomepageAddress = DateTime.Now.ToString("yyyyMMddHHmmss");
 
         user.CommentStataus = true;
         user.MessageStatus = true;

@@ -220,9 +220,11 @@ public partial class Account_Message : BasePage
             message1.CreatedBy = CurrentUser.DisplayName;
             message1.CreatedTime = DateTime.Now;
 
+            bool saved = false;
             try
             {
                 _dalMessage.Add(message1);
+                saved = true;
 
                 //发送email
                 var mail = MailServer.Instance.CreateBingoEmail("no-reply");
@@ -243,7 +245,10 @@ public partial class Account_Message : BasePage
             catch (Exception ex)
             {
                 QuasaLia.WACommon.Log.Logger.WriteErrorLog(ex);
-                lblMsg.Text = "发送失败,如果多次尝试失败请联系管理员！";
+                if (!saved)
+                {
+                    lblMsg.Text = "发送失败,如果多次尝试失败请联系管理员！";
+                }
             }
 
 

@@ -38,15 +38,14 @@ public partial class Account_Refund : BasePage
 
     protected void Page_Load(object sender, EventArgs e)
     {
+        if (!this.CurrentUser.IsAuthenticated)
+        {
+            Response.Redirect("Login.aspx");
+
+        }
         if (!Page.IsPostBack)
         {
             this.Title = "退回>>承诺管理 - 星桥";
-
-            if (!this.CurrentUser.IsAuthenticated)
-            {
-                Response.Redirect("Login.aspx");
-
-            }
         }
 
     }

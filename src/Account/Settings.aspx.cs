@@ -611,7 +611,7 @@ public partial class Account_Settings : WACommon.Web.BasePage
     /// </summary>
     private string GenerateFileName(string oldName)
     {
-        string extension = oldName.Substring(oldName.LastIndexOf('.'));
+        string extension = Path.GetExtension(oldName);
 
         string fileName = string.Format("{0}{1}", DateTime.Now.ToString("yyyyMMddHHmmssfff"), extension);
 
@@ -699,8 +699,11 @@ public partial class Account_Settings : WACommon.Web.BasePage
                 lblAccountMsg.Text = "旧密码输入错误";
                 return;
             }
-            hashPassword = encoded.MD5HashFromString(newPwd);
-            CurrentUserInfo.Password = hashPassword;
+            if (newPwd != "")
+            {
+                hashPassword = encoded.MD5HashFromString(newPwd);
+                CurrentUserInfo.Password = hashPassword;
+            }
         }
         CurrentUserInfo.ContactEmail = newEmail;
         CurrentUserInfo.SinaWeiboShow = Server.HtmlEncode(weibo);
@@ -740,6 +743,13 @@ public partial class Account_Settings : WACommon.Web.BasePage
             CurrentUserInfo.ADReceiver = true;
             userDal.Update(CurrentUserInfo);
         }
+        else
+        {
+            //退订微天使AD
+            subscribeADDal.Delete(CurrentUserInfo.Email);
+            CurrentUserInfo.ADReceiver = false;
+            userDal.Update(CurrentUserInfo);
+        }
 
         //获取选中的复选框
         string checkedValue = "";
@@ -750,12 +760,14 @@ public partial class Account_Settings : WACommon.Web.BasePage
                 checkedValue = checkedValue + li.Value + ",";
             }
         }
-        //如果用户没有勾选不再接受任何提醒，保存用户订阅的项目
+        //保存用户订阅的项目，一个也没有勾选时不再接受任何项目的提醒
+        string[] projectIds = new string[0];
         if (checkedValue != "")
         {
             checkedValue = checkedValue.Substring(0, checkedValue.Length - 1);
-            noticeSubscribeDAL.UpdateProjectNoticeSubscribe(checkedValue.Split(','), CurrentUserInfo.UserID);
+            projectIds = checkedValue.Split(',');
         }
+        noticeSubscribeDAL.UpdateProjectNoticeSubscribe(projectIds, CurrentUserInfo.UserID);
     }
 
     /// <summary>
@@ -800,6 +812,12 @@ public partial class Account_Settings : WACommon.Web.BasePage
         string serverFileName = "";
         if (fuPhoto.FileName != "")
         {
+            if (!Regex.IsMatch(Path.GetExtension(fuPhoto.FileName), @"^\.(jpg|jpeg|png|gif|bmp)$", RegexOptions.IgnoreCase))
+            {
+                Page.ClientScript.RegisterClientScriptBlock(typeof(Page), "photo", "<script>alert('只支持jpg、jpeg、png、gif、bmp格式的图片！');</script>");
+
+                return;
+            }
             string fileName = GenerateFileName(fuPhoto.FileName);
             serverFileName = "../uploads/photos/" + fileName;
             PhotoFileName = serverFileName;//记录图片名称
@@ -810,7 +828,7 @@ public partial class Account_Settings : WACommon.Web.BasePage
 
                 return;
             }
-            fuPhoto.SaveAs(newFileName);//保存图片与服务器,此处未对图片的类型进行限制,因此可以上传任意类型的图片到用户头像中,在浏览的时候可能会发生意料之外的错误
+            fuPhoto.SaveAs(newFileName);//保存图片与服务器,上面只按扩展名限制了图片的类型
 
             //生成不同分辨率的用户头像
             string gernaralFileName = newFileName.Substring(0, newFileName.LastIndexOf('.'));//取出图片的普通名称,将扩展名去掉
@@ -927,7 +945,7 @@ public partial class Account_Settings : WACommon.Web.BasePage
         stb.Append("<p>您的承诺金额已经被自动退回到您的账户。您无需做任何操作。 </p>");
         stb.Append("<br/>");
         stb.Append("<p>" + projectCreator.NickName + " 说： </p>");
-        stb.Append("<p>" + txtMessageContent.Text.Trim() + "</p>");
+        stb.Append("<p>" + Server.HtmlEncode(txtMessageContent.Text.Trim()) + "</p>");
         stb.Append("<br/>");
         stb.Append("<br/>");
         stb.Append("<br/>");

@@ -6,7 +6,7 @@ public partial class Account_SinaReturnUrl : System.Web.UI.Page
     protected void Page_Load(object sender, EventArgs e)
     {
         oAuthSina oauth = new oAuthSina();
-        if (Request["oauth_verifier"] != null)
+        if (Request["oauth_verifier"] != null && Session["oauth_token"] != null && Session["oauth_token_secret"] != null)
         {
             oauth.token = Session["oauth_token"].ToString();
             oauth.tokenSecret = Session["oauth_token_secret"].ToString();

@@ -66,12 +66,16 @@ public class SettingsTests
     {
         var browser = new Browser();
         var id = await browser.SignUp();
+        var dir = Path.Combine(AppContext.BaseDirectory, "../../../../../src/uploads/photos");
+        var page = await browser.Post(await browser.Get(Page + "basic"), "btnUploadPhoto", new MultipartFormDataContent { { new StringContent("<%= 1 %>"), "fuPhoto", "x.aspx" } });
+        Assert.Contains("只支持", page.Html);
+        Assert.Empty(Directory.GetFiles(dir, "*.aspx"));
         var upload = new MultipartFormDataContent { { new ByteArrayContent(await browser.Bytes("/Account/ValidCode.ashx")), "fuPhoto", "me.png" } };
         await browser.Post(await browser.Get(Page + "basic"), "btnUploadPhoto", upload);
 
         var photo = Db.Text("SELECT Photo FROM Users WHERE UserID=@p0", id);
         Assert.StartsWith("../uploads/photos/", photo);
-        var file = Path.Combine(AppContext.BaseDirectory, "../../../../../src/uploads/photos", Path.GetFileName(photo));
+        var file = Path.Combine(dir, Path.GetFileName(photo));
         foreach (var size in new[] { 220, 50, 40, 25 })
         {
             var png = File.ReadAllBytes(file.Replace(".png", $"_{size}x{size}.png"));
@@ -99,6 +103,7 @@ public class SettingsTests
         Assert.Contains("两次输入的新密码不一致", (await Save("secret1", "a", "b")).Html);
         Assert.Contains("旧密码输入错误", (await Save("wrong", "new1", "new1")).Html);
         Assert.Equal(HttpStatusCode.OK, (await Save("secret1", "new1", "new1")).Status);
+        await Save("new1", "", "");
 
         Assert.Equal(Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData("new1"u8)), Db.Text("SELECT Password FROM Users WHERE UserID=@p0", id));
         Assert.Equal("contact@mail.example", Db.Text("SELECT ContactEmail FROM Users WHERE UserID=@p0", id));
@@ -127,6 +132,10 @@ public class SettingsTests
         Assert.Matches("id=\"cblList_0\"[^>]*checked", page.Html);
         Assert.Matches("id=\"chbReceiveNews\"[^>]*checked", page.Html);
         Assert.Equal(1, Db.Int("SELECT COUNT(*) FROM SubscribeAD WHERE Email=@p0", name + "@mail.example"));
+
+        await browser.Post(page, "btnSubscribe", ("cblList$0", null), ("chbReceiveNews", null));
+        Assert.DoesNotContain("checked", (await browser.Get(Page + "notice")).Html);
+        Assert.Equal(0, Db.Int("SELECT COUNT(*) FROM SubscribeAD WHERE Email=@p0", name + "@mail.example"));
     }
 
     [Fact]
@@ -142,13 +151,13 @@ public class SettingsTests
         var page = await browser.Get(Page + "projectlist");
         Assert.Matches("id=\"hylCreate\"[^>]*href=", page.Html);
 
-        page = await browser.Post(page, "btnCancelProject", ("txtMessageContent", "抱歉"));
+        page = await browser.Post(page, "btnCancelProject", ("txtMessageContent", "<i>抱歉</i>"));
         Assert.Equal("Cancelled", Db.Text("SELECT Status FROM Project WHERE ProjectID=@p0", project));
         Assert.Equal("Cancelled", Db.Text("SELECT Status FROM ProjectBack WHERE BackID=@p0", back));
         Assert.Equal(50m, Convert.ToDecimal(Db.Scalar("SELECT Balance FROM Users WHERE UserID=@p0", backer)));
         Assert.Equal("50.00|ProjectPay|Success", Db.Text("SELECT CONCAT(Amount, '|', TransactionType, '|', TransactionStatus) FROM UserTransaction WHERE UserID=@p0", backer));
         var message = Db.Text("SELECT Content FROM Message WHERE `To`=@p0 AND ProjectId=@p1", backer, project);
-        Assert.Contains("抱歉", message);
+        Assert.Contains("<p>&lt;i&gt;抱歉", message);
         Assert.Contains("http://127.0.0.1:8080/project/projectdetail.aspx?ProjectID=" + project, message);
         Assert.DoesNotMatch("id=\"[^\"]*hylEditProject\"[^>]*href", page.Html);
         Assert.Contains("未读1条", (await backerBrowser.Get("/Account/MessageList.aspx")).Html);
