@@ -9,15 +9,15 @@ public partial class Account_SettingAccount : BasePage
 
     protected void Page_Load(object sender, EventArgs e)
     {
+        if (!this.CurrentUser.IsAuthenticated)
+        {
+            Response.Redirect("../Account/Login.aspx?MainTab=UserLogin");
+            return;
+        }
         if (!Page.IsPostBack)
         {
             this.Title ="设置账户 - 星桥";
 
-            if (!this.CurrentUser.IsAuthenticated)
-            {
-                Response.Redirect("../Account/Login.aspx?MainTab=UserLogin");
-                return;
-            }
             var model = dalUser.GetModel(this.CurrentUser.UserId);
             txtRealName.Text = model.RealName;
             txtAliPayAccount.Text = model.AlipayAccountNumber;

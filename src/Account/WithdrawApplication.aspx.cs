@@ -19,13 +19,13 @@ public partial class Account_WithdrawApplication : BasePage
 
     protected void Page_Load(object sender, EventArgs e)
     {
+        if (!this.CurrentUser.IsAuthenticated)
+        {
+            Response.Redirect("Login.aspx");
+        }
         if (!this.IsPostBack)
         {
             this.Title = "提款 - 星桥";
-            if (!this.CurrentUser.IsAuthenticated)
-            {
-                Response.Redirect("Login.aspx");
-            }
             User user = this.dalUser.GetModel(this.CurrentUser.UserId);
             if ((user.AlipayAccountNumber == null || user.AlipayAccountNumber.Length <= 0) || ((user.IDNumber == null || user.IDNumber.Length <= 0) || (user.RealName == null || user.RealName.Length <= 0)))
             {

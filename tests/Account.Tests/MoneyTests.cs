@@ -9,7 +9,9 @@ public class MoneyTests
     {
         var browser = new Browser();
         var id = await browser.SignUp();
-        await browser.Post(await browser.Get("/Account/SettingAccount.aspx"), "btnSaveSetting",
+        var form = await browser.Get("/Account/SettingAccount.aspx");
+        Assert.Equal("/Account/Login.aspx?MainTab=UserLogin", (await new Browser().Post(form, "btnSaveSetting")).Target);
+        await browser.Post(form, "btnSaveSetting",
             ("txtRealName", "张三"), ("txtAliPayAccount", "pay@mail.example"), ("txtIDNo", "110101199001011234"));
         Assert.Equal("张三|pay@mail.example|110101199001011234", Db.Text("SELECT CONCAT(RealName, '|', AlipayAccountNumber, '|', IDNumber) FROM Users WHERE UserID=@p0", id));
         Assert.Contains("pay@mail.example", (await browser.Get("/Account/SettingAccount.aspx")).Html);
@@ -56,6 +58,7 @@ public class MoneyTests
 
         var (owner, id, project) = await Owner();
         var form = await owner.Get("/Account/WithdrawApplication.aspx");
+        Assert.Equal("/Account/Login.aspx", (await new Browser().Post(form, "btnSubmitApplication", ("txtWithDrawAmount", "1"))).Target);
         Assert.Contains("alert('提款金额无效！')", (await owner.Post(form, "btnSubmitApplication", ("txtWithDrawAmount", "0"))).Html);
         Assert.Contains("alert('可提取余额不足！')", (await owner.Post(form, "btnSubmitApplication", ("txtWithDrawAmount", "150.01"))).Html);
         Assert.Equal(0, Db.Int("SELECT COUNT(*) FROM UserTransaction WHERE UserID=@p0", id));
