@@ -940,11 +940,11 @@ public partial class Account_Settings : WACommon.Web.BasePage
         User projectCreator = userDal.GetModel(project.UserID);
         StringBuilder stb = new StringBuilder();
         stb.Append("<p>很遗憾！</p>");
-        stb.Append("<p>您所承诺资助的" + project.ProjectName + "项目由创建者"
-                + projectCreator.NickName + "取消了该项目的资助。 </p>");
+        stb.Append("<p>您所承诺资助的" + Server.HtmlEncode(project.ProjectName) + "项目由创建者"
+                + Server.HtmlEncode(projectCreator.NickName) + "取消了该项目的资助。 </p>");
         stb.Append("<p>您的承诺金额已经被自动退回到您的账户。您无需做任何操作。 </p>");
         stb.Append("<br/>");
-        stb.Append("<p>" + projectCreator.NickName + " 说： </p>");
+        stb.Append("<p>" + Server.HtmlEncode(projectCreator.NickName) + " 说： </p>");
         stb.Append("<p>" + Server.HtmlEncode(txtMessageContent.Text.Trim()) + "</p>");
         stb.Append("<br/>");
         stb.Append("<br/>");

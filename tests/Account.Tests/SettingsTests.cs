@@ -144,7 +144,7 @@ public class SettingsTests
         var browser = new Browser();
         var id = await browser.SignUp();
         Db.Scalar("INSERT INTO ProjectCreationCode VALUES (@p0, @p1, NOW() + INTERVAL 1 DAY, 0)", Db.Unique("c"), id);
-        var project = Db.Insert("INSERT INTO Project (UserID, ProjectName, Status) VALUES (@p0, '要取消的项目', 'Running')", id);
+        var project = Db.Insert("INSERT INTO Project (UserID, ProjectName, Status) VALUES (@p0, '<b>要取消的项目', 'Running')", id);
         var backerBrowser = new Browser();
         var backer = await backerBrowser.SignUp();
         var back = Db.Insert("INSERT INTO ProjectBack (ProjectID, UserID, Amount, Status) VALUES (@p0, @p1, 50, 'Running')", project, backer);
@@ -158,6 +158,7 @@ public class SettingsTests
         Assert.Equal("50.00|ProjectPay|Success", Db.Text("SELECT CONCAT(Amount, '|', TransactionType, '|', TransactionStatus) FROM UserTransaction WHERE UserID=@p0", backer));
         var message = Db.Text("SELECT Content FROM Message WHERE `To`=@p0 AND ProjectId=@p1", backer, project);
         Assert.Contains("<p>&lt;i&gt;抱歉", message);
+        Assert.Contains("资助的&lt;b&gt;要取消的项目", message);
         Assert.Contains("http://127.0.0.1:8080/project/projectdetail.aspx?ProjectID=" + project, message);
         Assert.DoesNotMatch("id=\"[^\"]*hylEditProject\"[^>]*href", page.Html);
         Assert.Contains("未读1条", (await backerBrowser.Get("/Account/MessageList.aspx")).Html);
