@@ -114,13 +114,6 @@ public partial class Account_ResetPassword : System.Web.UI.Page
             if (mod != null)
             {
                 var u = dal.GetUserByEmail(mod.ResetEmail);
-                if (u == null)
-                {
-                    panMessage.Visible = true;
-                    panResetForm.Visible = false;
-                    litMessage.Text = "无效的链接！";
-                    return;
-                }
                 if (u != null)
                 {
                     MD5Encryptor encryptor = new MD5Encryptor();
@@ -130,6 +123,13 @@ public partial class Account_ResetPassword : System.Web.UI.Page
                     u.Password = pass;
 
                     dal.Update(u);
+                }
+                else
+                {
+                    panMessage.Visible = true;
+                    panResetForm.Visible = false;
+                    litMessage.Text = "无效的链接！";
+                    return;
                 }
 
                 mod.IsExpired = true;
