@@ -57,12 +57,12 @@ public partial class Account_LoginFromBack : System.Web.UI.Page
                     {
                         ProjectID = id;
 
-                        Project t_Project = projectDAL.GetModel(id);
-                        User user = userDAL.GetModel(t_Project.UserID);
+                        Project project = projectDAL.GetModel(id);
+                        User user = userDAL.GetModel(project.UserID);
 
-                        lblProjectAddr.Text = locDAL.GetLocationByCityID(t_Project.CityCode);
-                        lblProjectCategoryDesc.Text = t_Project.CategoryDesc;
-                        lblProjectName.Text = t_Project.ProjectName;
+                        lblProjectAddr.Text = locDAL.GetLocationByCityID(project.CityCode);
+                        lblProjectCategoryDesc.Text = project.CategoryDesc;
+                        lblProjectName.Text = project.ProjectName;
                         lblProjectOwner.Text = user.NickName;
                     }
                 }

@@ -163,20 +163,20 @@ public partial class Account_Message : BasePage
                 userid = msg.From.Value;
             }
 
-            Message message1 = new Message();
+            Message reply = new Message();
 
-            message1.From = CurrentUser.UserId;
-            message1.To = userid;
-            message1.Content = message;
-            message1.MsgCategory = MessageCategory.系统留言.ToString();
-            message1.ProposalId = proposal;
-            message1.Status = MessageStatus.未读.ToString();
-            message1.CreatedBy = CurrentUser.DisplayName;
-            message1.CreatedTime = DateTime.Now;
+            reply.From = CurrentUser.UserId;
+            reply.To = userid;
+            reply.Content = message;
+            reply.MsgCategory = MessageCategory.系统留言.ToString();
+            reply.ProposalId = proposal;
+            reply.Status = MessageStatus.未读.ToString();
+            reply.CreatedBy = CurrentUser.DisplayName;
+            reply.CreatedTime = DateTime.Now;
 
             try
             {
-                _dalMessage.Add(message1);
+                _dalMessage.Add(reply);
 
             }
             catch (Exception ex)
@@ -209,21 +209,21 @@ public partial class Account_Message : BasePage
                 userid = msg.From.Value;
             }
 
-            Message message1 = new Message();
+            Message reply = new Message();
 
-            message1.From = CurrentUser.UserId;
-            message1.To = userid;
-            message1.Content = message;
-            message1.MsgCategory = MessageCategory.系统留言.ToString();
-            message1.ProjectId = prj;
-            message1.Status = MessageStatus.未读.ToString();
-            message1.CreatedBy = CurrentUser.DisplayName;
-            message1.CreatedTime = DateTime.Now;
+            reply.From = CurrentUser.UserId;
+            reply.To = userid;
+            reply.Content = message;
+            reply.MsgCategory = MessageCategory.系统留言.ToString();
+            reply.ProjectId = prj;
+            reply.Status = MessageStatus.未读.ToString();
+            reply.CreatedBy = CurrentUser.DisplayName;
+            reply.CreatedTime = DateTime.Now;
 
             bool saved = false;
             try
             {
-                _dalMessage.Add(message1);
+                _dalMessage.Add(reply);
                 saved = true;
 
                 //发送email

@@ -21,8 +21,8 @@ public partial class Account_Refund : BasePage
         {
             string tabName = QueryHelper.QueryString("tab");
 
-            string[] _TabList = new string[] { "basic", "account", "notice", "projectlist", "backlist" };
-            foreach (string tab in _TabList)
+            string[] tabs = new string[] { "basic", "account", "notice", "projectlist", "backlist" };
+            foreach (string tab in tabs)
             {
                 if (tab == tabName)
                 {
@@ -31,7 +31,7 @@ public partial class Account_Refund : BasePage
 
 
             }
-            return _TabList[0];
+            return tabs[0];
 
         }
     }
@@ -50,7 +50,7 @@ public partial class Account_Refund : BasePage
 
     }
 
-    protected void btnReturnMoeny_Click(object sender, EventArgs e)
+    protected void btnReturnMoney_Click(object sender, EventArgs e)
     {
         QuasaLia.WAModel.Users.UserTransaction uTrans = new QuasaLia.WAModel.Users.UserTransaction();
         uTrans.Amount = decimal.Parse(txtMoney.Text.Trim());
@@ -65,9 +65,9 @@ public partial class Account_Refund : BasePage
         this.dalUserTrans.Add(uTrans);
 
         this.pnlRefundResult.Visible = true;
-        this.pnlRefoundApplication.Visible = false;
+        this.pnlRefundApplication.Visible = false;
         this.lblAlipay.Text = this.txtAlipay.Text;
-        this.lblMoeny.Text = this.txtMoney.Text;
+        this.lblMoney.Text = this.txtMoney.Text;
         this.Title = "等待审核>>退回>>承诺管理 - 星桥";
     }
 }

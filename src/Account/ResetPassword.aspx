@@ -14,9 +14,9 @@
             <p>新密码：<asp:TextBox ID="txtPassword" runat="server" TextMode="Password" />
                 <asp:RequiredFieldValidator ID="RequiredFieldValidator1" runat="server" ControlToValidate="txtPassword" ErrorMessage="请输入新密码" />
                 <asp:RegularExpressionValidator ID="RegularExpressionValidator1" runat="server" ControlToValidate="txtPassword" ValidationExpression="^.{6,20}$" ErrorMessage="密码长度应为6~20位" /></p>
-            <p>确认密码：<asp:TextBox ID="txtPwdConfrim" runat="server" TextMode="Password" />
-                <asp:RequiredFieldValidator ID="RequiredFieldValidator2" runat="server" ControlToValidate="txtPwdConfrim" ErrorMessage="请再次输入新密码" />
-                <asp:CompareValidator ID="CompareValidator1" runat="server" ControlToValidate="txtPwdConfrim" ControlToCompare="txtPassword" ErrorMessage="两次输入的密码不一致" /></p>
+            <p>确认密码：<asp:TextBox ID="txtPwdConfirm" runat="server" TextMode="Password" />
+                <asp:RequiredFieldValidator ID="RequiredFieldValidator2" runat="server" ControlToValidate="txtPwdConfirm" ErrorMessage="请再次输入新密码" />
+                <asp:CompareValidator ID="CompareValidator1" runat="server" ControlToValidate="txtPwdConfirm" ControlToCompare="txtPassword" ErrorMessage="两次输入的密码不一致" /></p>
             <asp:Button ID="btnSubmit" runat="server" Text="确定" OnClick="btnSubmit_Click" />
         </asp:Panel>
         <asp:Panel ID="panRedirect" runat="server" Visible="false">

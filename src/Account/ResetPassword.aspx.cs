@@ -70,9 +70,9 @@ public partial class Account_ResetPassword : System.Web.UI.Page
         }
 
         string repeatpassword;
-        if (!string.IsNullOrEmpty(this.txtPwdConfrim.Text))
+        if (!string.IsNullOrEmpty(this.txtPwdConfirm.Text))
         {
-            repeatpassword = this.txtPwdConfrim.Text.Trim();
+            repeatpassword = this.txtPwdConfirm.Text.Trim();
         }
         else
         {

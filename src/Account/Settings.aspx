@@ -13,7 +13,7 @@
 <% if (CurrentTab == "basic") { %>
         <h2>基本设置</h2>
         <p>昵称：<asp:TextBox ID="txtNickName" runat="server" /></p>
-        <p>个人介绍：<asp:TextBox ID="txtDescrption" runat="server" TextMode="MultiLine" Rows="4" Columns="60" /></p>
+        <p>个人介绍：<asp:TextBox ID="txtDescription" runat="server" TextMode="MultiLine" Rows="4" Columns="60" /></p>
         <p>地址：<asp:TextBox ID="txtAddress" runat="server" /></p>
         <p>个性化域名：<asp:TextBox ID="txtDomain" runat="server" />
             <asp:CustomValidator ID="cvDomain" runat="server" ControlToValidate="txtDomain" ValidateEmptyText="true" OnServerValidate="cvDomain_ServerValidate" /></p>

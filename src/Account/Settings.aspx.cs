@@ -173,7 +173,7 @@ public partial class Account_Settings : WACommon.Web.BasePage
         {
             string loginName = CurrentUserInfo.Email;
             string firstEmailPart = loginName.Substring(0, loginName.IndexOf('@'));
-            string secondEmailpart = loginName.Substring(loginName.IndexOf('@'));
+            string secondEmailPart = loginName.Substring(loginName.IndexOf('@'));
             if (firstEmailPart.Length <= 4 && firstEmailPart.Length > 1)
             {
                 string middle = firstEmailPart[0].ToString();
@@ -182,11 +182,11 @@ public partial class Account_Settings : WACommon.Web.BasePage
                     middle += "*";
                 }
                 middle += firstEmailPart[firstEmailPart.Length - 1];
-                return middle + secondEmailpart;
+                return middle + secondEmailPart;
             }
             else if (firstEmailPart.Length == 1)
             {
-                return "*" + secondEmailpart;
+                return "*" + secondEmailPart;
             }
             else
             {
@@ -309,7 +309,7 @@ public partial class Account_Settings : WACommon.Web.BasePage
             return;
         }
         txtNickName.Text = CurrentUserInfo.NickName;
-        txtDescrption.Text = CurrentUserInfo.PersonalIntroduce.Replace("<br/>", "\r\n");
+        txtDescription.Text = CurrentUserInfo.PersonalIntroduce.Replace("<br/>", "\r\n");
         txtAddress.Text = CurrentUserInfo.Address;
         txtDomain.Text = CurrentUserInfo.HomepageAddress;
         if (CurrentUserInfo.HomepageAddressEdited == true)
@@ -503,10 +503,10 @@ public partial class Account_Settings : WACommon.Web.BasePage
         {
             address = txtAddress.Text.Trim();
         }
-        string descrption = string.Empty;
-        if (!string.IsNullOrEmpty(txtDescrption.Text))
+        string description = string.Empty;
+        if (!string.IsNullOrEmpty(txtDescription.Text))
         {
-            descrption = txtDescrption.Text.Trim().Replace("\r\n", "<br/>");
+            description = txtDescription.Text.Trim().Replace("\r\n", "<br/>");
         }
         string domain = string.Empty;
         if (!string.IsNullOrEmpty(txtDomain.Text))
@@ -521,7 +521,7 @@ public partial class Account_Settings : WACommon.Web.BasePage
                 CurrentUserInfo.HomepageAddressEdited = true;
             }
             CurrentUserInfo.HomepageAddress = domain;
-            CurrentUserInfo.PersonalIntroduce = descrption;
+            CurrentUserInfo.PersonalIntroduce = description;
             CurrentUserInfo.NickName = nickName;
             CurrentUserInfo.Address = address;
             userDal.Update(CurrentUserInfo);
@@ -632,11 +632,11 @@ public partial class Account_Settings : WACommon.Web.BasePage
             System.IO.File.Delete(path);
 
             //以下是删除剩下的几种分辨率图像
-            string gernaralFileName = path.Substring(0, path.LastIndexOf('.'));  //去掉用户服务器路径的图片扩展名,即得到文件名的前半部分
+            string generalFileName = path.Substring(0, path.LastIndexOf('.'));  //去掉用户服务器路径的图片扩展名,即得到文件名的前半部分
             string extension = path.Substring(path.LastIndexOf('.')); // 得到文件名的后半部分
             foreach (string resolution in USER_PHOTO_RESOLUTION)
             {
-                string fileName = string.Format("{0}_{1}{2}", gernaralFileName, resolution, extension);
+                string fileName = string.Format("{0}_{1}{2}", generalFileName, resolution, extension);
                 if (System.IO.File.Exists(fileName))
                 {
                     System.IO.File.Delete(fileName);
@@ -692,8 +692,8 @@ public partial class Account_Settings : WACommon.Web.BasePage
                 return;
             }
             //修改密码
-            MD5Encryptor encoded = new MD5Encryptor();
-            string hashPassword = encoded.MD5HashFromString(curPwd);
+            MD5Encryptor encryptor = new MD5Encryptor();
+            string hashPassword = encryptor.MD5HashFromString(curPwd);
             if (hashPassword != CurrentUserInfo.Password)
             {
                 lblAccountMsg.Text = "旧密码输入错误";
@@ -701,7 +701,7 @@ public partial class Account_Settings : WACommon.Web.BasePage
             }
             if (newPwd != "")
             {
-                hashPassword = encoded.MD5HashFromString(newPwd);
+                hashPassword = encryptor.MD5HashFromString(newPwd);
                 CurrentUserInfo.Password = hashPassword;
             }
         }
@@ -831,11 +831,11 @@ public partial class Account_Settings : WACommon.Web.BasePage
             fuPhoto.SaveAs(newFileName);//保存图片与服务器,上面只按扩展名限制了图片的类型
 
             //生成不同分辨率的用户头像
-            string gernaralFileName = newFileName.Substring(0, newFileName.LastIndexOf('.'));//取出图片的普通名称,将扩展名去掉
+            string generalFileName = newFileName.Substring(0, newFileName.LastIndexOf('.'));//取出图片的普通名称,将扩展名去掉
             string extension = newFileName.Substring(newFileName.LastIndexOf('.'));//取出图片的扩展名
             foreach (string resolution in USER_PHOTO_RESOLUTION)
             {
-                WACommon.ImageOperator.MakeThumbnail(newFileName, string.Format("{0}_{1}{2}", gernaralFileName, resolution, extension), resolution, "HW");//调用方法生成图片    
+                WACommon.ImageOperator.MakeThumbnail(newFileName, string.Format("{0}_{1}{2}", generalFileName, resolution, extension), resolution, "HW");//调用方法生成图片    
             }
 
             if (!string.IsNullOrEmpty(PhotoFileName))

@@ -72,10 +72,10 @@ public class MoneyTests
         Db.Scalar("INSERT INTO UserTransaction (TransactionID, UserID, Amount, TransactionCategory, TransactionType, TransactionStatus, Remark) "
             + "VALUES (UUID(), @p0, 1, 'ProjectManagement', 'ProjectManagementWithdraw', 'Checking', '项目提款')", id);
         var form = await browser.Get("/Account/Refund.aspx");
-        Assert.Equal("/Account/Login.aspx", (await new Browser().Post(form, "btnReturnMoeny", ("txtMoney", "9"))).Target);
-        var page = await browser.Post(form, "btnReturnMoeny", ("txtMoney", "35.5"), ("txtAlipay", "ls@alipay.example"));
+        Assert.Equal("/Account/Login.aspx", (await new Browser().Post(form, "btnReturnMoney", ("txtMoney", "9"))).Target);
+        var page = await browser.Post(form, "btnReturnMoney", ("txtMoney", "35.5"), ("txtAlipay", "ls@alipay.example"));
         Assert.Contains("等待审核", page.Html);
-        Assert.Matches("lblMoeny\">35.5<", page.Html);
+        Assert.Matches("lblMoney\">35.5<", page.Html);
         Assert.Equal("35.50|Charge|Refund|Checking|支付宝账号：ls@alipay.example", Db.Text("SELECT CONCAT(Amount, '|', TransactionCategory, '|', TransactionType, '|', TransactionStatus, '|', Remark) FROM UserTransaction WHERE UserID=@p0 AND TransactionType='Refund'", id));
 
         var projects = await browser.Get("/Account/UserProjectTransactionDetail.aspx");

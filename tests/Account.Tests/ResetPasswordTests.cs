@@ -11,7 +11,7 @@ public class ResetPasswordTests
         Db.Scalar("INSERT INTO PasswordReset VALUES (@p0, @p1, NOW(), 0)", key, name + "@mail.example");
         var browser = new Browser();
         var page = await browser.Get("/Account/ResetPassword.aspx?key=" + key);
-        page = await browser.Post(page, "btnSubmit", ("txtPassword", "newpass1"), ("txtPwdConfrim", "newpass1"));
+        page = await browser.Post(page, "btnSubmit", ("txtPassword", "newpass1"), ("txtPwdConfirm", "newpass1"));
 
         Assert.Contains("密码已修改", page.Html);
         Assert.Equal(Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData("newpass1"u8)), Db.Text("SELECT Password FROM Users WHERE NickName=@p0", name));

@@ -18,7 +18,7 @@ public class SettingsTests
         var domain = Db.Unique("d");
 
         var page = await browser.Post(await browser.Get(Page + "basic"), "btnBasic",
-            ("txtNickName", nick), ("txtDescrption", "第一行\r\n第二行"), ("txtAddress", "北京"), ("txtDomain", domain));
+            ("txtNickName", nick), ("txtDescription", "第一行\r\n第二行"), ("txtAddress", "北京"), ("txtDomain", domain));
 
         Assert.Contains(nick, page.Html);
         var photo = Regex.Match(page.Html, "src=\"([^\"]*User_Default_220_220.jpg)\"").Groups[1].Value;
