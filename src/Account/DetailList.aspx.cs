@@ -21,13 +21,14 @@ public partial class Account_DetailList : BasePage
             // The tab value from the query string is only echoed back if it matches an entry in
             // the allowed list; anything else, including a missing value, falls back to the first
             // entry.
-            string c = WACommon.Web.QueryHelper.QueryString("tab");
-            foreach (string t in new string[] { "basic", "account", "notice", "projectlist", "backlist" })
+            string tab = QueryHelper.QueryString("tab");
+            string[] tabs = new string[] { "basic", "account", "notice", "projectlist", "backlist" };
+            foreach (string t in tabs)
             {
-                if (t == c) return c;
+                if (t == tab) return tab;
             }
             // Index 0 is "basic", so the default tab is "basic".
-            return (new string[] { "basic", "account", "notice", "projectlist", "backlist" })[0];
+            return tabs[0];
         }
     }
     

@@ -99,8 +99,7 @@ public partial class Account_Login : System.Web.UI.Page
 
         try
         {
-            int id = _dalUser.Add(user);
-            user.UserID = id;
+            user.UserID = _dalUser.Add(user);
 
             this.Session["User_Session_key"] = new WACommon.Web.SysUser
             {
@@ -111,7 +110,7 @@ public partial class Account_Login : System.Web.UI.Page
                 HomepageAddress = user.HomepageAddress
             };
 
-            if (hidUrl.Value.ToString().Contains(".aspx") && IsLocalUrl(hidUrl.Value))
+            if (hidUrl.Value.Contains(".aspx") && IsLocalUrl(hidUrl.Value))
             {
                 Response.Redirect(hidUrl.Value, false);
             }

@@ -45,7 +45,7 @@ public partial class Account_LoginFromBack : System.Web.UI.Page
 
             if (Request.UrlReferrer != null)
             {
-                hidUrl.Value = Request.UrlReferrer != null ? Request.UrlReferrer.ToString() : "";
+                hidUrl.Value = Request.UrlReferrer.ToString();
             }
 
             if (Request["ProjectID"] != null)
@@ -144,11 +144,9 @@ public partial class Account_LoginFromBack : System.Web.UI.Page
 
         user.CommentStataus = true;
         user.MessageStatus = true;
-        int userID;
         try
         {
-            userID = _dalUser.Add(user);
-            user.UserID = userID;
+            user.UserID = _dalUser.Add(user);
             //设置session
             HttpContext.Current.Session["User_Session_key"] = new SysUser()
             {

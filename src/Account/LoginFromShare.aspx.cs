@@ -97,11 +97,9 @@ public partial class Account_LoginFromShare : BasePage
 
         user.CommentStataus = true;
         user.MessageStatus = true;
-        int userID;
         try
         {
-            userID = _dalUser.Add(user);
-            user.UserID = userID;
+            user.UserID = _dalUser.Add(user);
             //设置session
             HttpContext.Current.Session["User_Session_key"] = new SysUser()
             {

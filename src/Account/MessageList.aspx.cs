@@ -112,8 +112,7 @@ public partial class MessageList : BasePage
         // Convert.ToInt32 turns a null projectId into 0 and throws on values that are not numeric,
         // such as DBNull.
         int intProjectId = Convert.ToInt32(projectId);
-        QuasaLia.WAModel.Users.User model = _dalUser.GetTargetMessageUser(CurrentUser.UserId, intProjectId);
-        return model;
+        return _dalUser.GetTargetMessageUser(CurrentUser.UserId, intProjectId);
     }
 
  

@@ -229,8 +229,7 @@ public partial class Account_Message : BasePage
                 //发送email
                 var mail = MailServer.Instance.CreateBingoEmail("no-reply");
 
-                QuasaLia.WADAL.Users.User dalUser = new QuasaLia.WADAL.Users.User();
-                var user = dalUser.GetModel(targetUserId);
+                var user = _dalUser.GetModel(targetUserId);
                 var mailTo = new System.Net.Mail.MailAddress(user.Email, user.NickName);
                 var pNameValues = new Dictionary<string, string>
             {

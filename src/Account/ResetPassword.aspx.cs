@@ -118,9 +118,7 @@ public partial class Account_ResetPassword : System.Web.UI.Page
                 {
                     MD5Encryptor encryptor = new MD5Encryptor();
 
-                    var pass = encryptor.MD5HashFromString(password);
-
-                    u.Password = pass;
+                    u.Password = encryptor.MD5HashFromString(password);
 
                     dal.Update(u);
                 }

@@ -191,8 +191,7 @@ public partial class Account_Settings : WACommon.Web.BasePage
             else
             {
                 int startIndex = (int)Math.Ceiling(((double)firstEmailPart.Length - 4) / 2);
-                firstEmailPart = loginName.Substring(0, startIndex) + "****" + loginName.Substring(startIndex + 4);
-                return firstEmailPart;
+                return loginName.Substring(0, startIndex) + "****" + loginName.Substring(startIndex + 4);
             }
         }
     }
@@ -346,7 +345,7 @@ public partial class Account_Settings : WACommon.Web.BasePage
     private void InitPage()
     {
         //已经有创建码并且在有效期内,且未使用
-        if (pccDAL.GetList("UserID=" + CurrentUser.UserId + " AND ExpiredDate>='" + DateTime.Now + "' AND IsUsed=" + 0).Tables[0].Rows.Count > 0)
+        if (pccDAL.GetList("UserID=" + CurrentUser.UserId + " AND ExpiredDate>='" + DateTime.Now + "' AND IsUsed=0").Tables[0].Rows.Count > 0)
         {
             hylCreate.Enabled = true;
             hylCreate.CssClass = "crate_projcet";
@@ -613,9 +612,7 @@ public partial class Account_Settings : WACommon.Web.BasePage
     {
         string extension = Path.GetExtension(oldName);
 
-        string fileName = string.Format("{0}{1}", DateTime.Now.ToString("yyyyMMddHHmmssfff"), extension);
-
-        return fileName;
+        return string.Format("{0}{1}", DateTime.Now.ToString("yyyyMMddHHmmssfff"), extension);
     }
 
     /// <summary>

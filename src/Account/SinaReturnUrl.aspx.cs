@@ -10,7 +10,7 @@ public partial class Account_SinaReturnUrl : System.Web.UI.Page
         {
             oauth.token = Session["oauth_token"].ToString();
             oauth.tokenSecret = Session["oauth_token_secret"].ToString();
-            oauth.Verifier = Request["oauth_verifier"].ToString();
+            oauth.Verifier = Request["oauth_verifier"];
             oauth.AccessTokenGet();
             Session["oauth_token"] = oauth.token;
             Session["oauth_token_secret"] = oauth.tokenSecret;

@@ -25,12 +25,13 @@ public partial class Topup : BasePage
         {
             // The tab value from the query string is only returned when it matches the allowed
             // list; otherwise the fallback is "basic".
-            string c = WACommon.Web.QueryHelper.QueryString("tab");
-            foreach (string t in new string[] { "basic", "account", "notice", "projectlist", "backlist" })
+            string tab = QueryHelper.QueryString("tab");
+            string[] tabs = new string[] { "basic", "account", "notice", "projectlist", "backlist" };
+            foreach (string t in tabs)
             {
-                if (t == c) return c;
+                if (t == tab) return tab;
             }
-            return (new string[] { "basic", "account", "notice", "projectlist", "backlist" })[0];
+            return tabs[0];
         }
     }
 
